@@ -1,0 +1,46 @@
+using System.Collections.Generic;
+using Project.Scripts.Ingredients;
+using UnityEngine;
+
+public class MixingBowl : MonoBehaviour
+{
+    public GameObject MuffinPrefab;
+    private bool _canMakeMuffin;
+
+    /// <summary>
+    /// A prefab is created on every frame that the parent's z angle lies in this range;
+    /// _canMakeMuffin is not checked here.
+    /// </summary>
+    private void Update()
+    {
+        var parentAngle = transform.parent.rotation.eulerAngles.z;
+        // eulerAngles returns values from 0 to 360, so a negative range like this needs a signed
+        // angle to be met.
+        if (parentAngle < -150 && parentAngle > -210)
+        {
+            CreateMuffin();
+        }
+    }
+    
+    private readonly List<IngredientType> _contents = new List<IngredientType>();
+    
+    /// <summary>
+    /// Each ingredient type is counted once; a duplicate is left in the scene and not destroyed.
+    /// </summary>
+    private void OnTriggerEnter(Collider other)
+    {
+        Ingredient ingredient = other.GetComponent<Ingredient>();
+        if (ingredient != null && !_contents.Contains(ingredient.IngredientName))
+        {
+            _contents.Add(ingredient.IngredientName);
+            Destroy(other.gameObject);
+            _canMakeMuffin = true;
+        }
+    }
+
+    public void CreateMuffin()
+    {
+        Instantiate(MuffinPrefab);
+        _canMakeMuffin = false;
+    }
+}

@@ -1,0 +1,26 @@
+using UnityEngine;
+
+/// <summary>
+/// Counts batter cups coming in and muffins going out, since a cup becomes a muffin while in the
+/// oven.
+/// </summary>
+public class OvenCount : MonoBehaviour
+{
+    public int muffinsInOven = 0;
+
+    private void OnTriggerEnter(Collider other)
+    {
+        if (other.gameObject.CompareTag("BatterCup"))
+        {
+            muffinsInOven++;
+        }
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        if (other.gameObject.CompareTag("Muffin"))
+        {
+            muffinsInOven--;
+        }
+    }
+}
