@@ -8,14 +8,12 @@ using System.Collections;
 
 
 
-public class BananaMuffin : MuffinElement
+/// <summary>
+/// The banana muffin's knock-back, patch mode and peel; the throw, homing and scoring are in
+/// BananaMuffin.cs.
+/// </summary>
+public partial class BananaMuffin : MuffinElement
 {
-    public int pointsAdded = 0;
-    public int pointsRemoved = 0;
-
-    [Tooltip("Points added for choclate being present, note this points is added to (points Added) and removed from (points removed) normal points")]
-    public int chocolatePoints;
-
     [Tooltip("")]
     public float bananaLiveTime;
 
@@ -34,54 +32,12 @@ public class BananaMuffin : MuffinElement
     [Tooltip("Is permanent or cast on specific player")]
     public bool patchMode;
 
-    private bool hasChocolate;
     private bool muffinHit;
 
 
     private bool patchMuffinIsLive;
-    private bool muffinIsLive;
     [Tooltip("NAV MESH AGENT")]
     private Collider muffinCollider;
-
-    MuffinThrowTrigger triggerScript;
-
-    void Awake()
-    {
-        triggerScript = GetComponent<MuffinThrowTrigger>();
-        hasChocolate = false;
-        muffinIsLive = false;
-        patchMuffinIsLive = false;
-
-        
-
-        navID = muffinHitInterface.GetComponent<OPPMNavigation>();
-        muffinCollider = muffinHitInterface.GetComponentInChildren<Collider>();
-    }
-
-
-    public void BananaEffect()
-    {
-        photonView.RPC("BananaActiveSync", RpcTarget.All, PhotonView.Get(gameObject).ViewID, true);
-
-        //Checking if Basic muffin has chocolate Top
-        if ((gameObject.GetComponentsInChildren<Transform>().Any(ITEM => ITEM.gameObject.name.Contains("Chocolate") && ITEM.gameObject.GetComponent<MeshRenderer>().enabled == true)))
-        {
-            hasChocolate = true;
-
-        }
-        else
-        {
-            hasChocolate = false;
-        }
-
-        muffinIsLive = true;
-
-        if (patchMode == false)
-        {
-            StartCoroutine(MuffinLiveTimer());
-        }
-
-    }
 
     [PunRPC]
     public void BananaActiveSync(int viewID, bool setState)
@@ -89,68 +45,25 @@ public class BananaMuffin : MuffinElement
         PhotonNetwork.GetPhotonView(viewID).gameObject.SetActive(setState);
     }
 
-    private void OnCollisionEnter(Collision obj)
+    /// <summary>
+    /// Called on a scoring hit from OnCollisionEnter in BananaMuffin.cs.
+    /// </summary>
+    private void KnockBack(Collision obj)
     {
-        if (obj.gameObject.CompareTag("Player") && muffinIsLive == true && muffinHit == false)
+        muffinHit = true;
+
+        //set player to istrigger for no coliision between player, but rigibody calcultion for knockback
+        if (patchMode == false)
         {
-            if (hasChocolate == true)
-            {
-                PlayerPoints playerPoints = obj.gameObject.GetComponent<PlayerPoints>(); // Ref player points script to access target scoreBoard
-                foreach (ScoreboardSync scoreboardSync in playerPoints.scoreboards)
-                {
-                    scoreboardSync.ScoreChange(pointsRemoved - chocolatePoints); //Remove points to hit player based on player points script
-                }
-
-                foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
-                {
-                    ownerScoreboards.ScoreChange(pointsAdded + chocolatePoints); //Add points to the player that threw muffin
-                                                                                 // display hit effect on victim 
-                    
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
-                }
-
-            }
-            else
-            {
-                PlayerPoints playerPoints = obj.gameObject.GetComponent<PlayerPoints>(); // Ref player points script to access target scoreBoard
-                foreach (ScoreboardSync scoreboardSync in playerPoints.scoreboards)
-                {
-                    scoreboardSync.ScoreChange(pointsRemoved); //Remove points to hit player based on player points script   
-
-                }
-
-                foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
-                {
-
-                    ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin
-                    // display hit effect on victim 
-                    
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
-                }
-            }
-
-            muffinHit = true;
-
-
-            var flash = obj.gameObject.GetComponent<DamageFlash>();
-            if (flash != null)
-                flash.Flash();
-            StartCoroutine(SplatPlay());
-
-            //set player to istrigger for no coliision between player, but rigibody calcultion for knockback
-            if (patchMode == false)
-            {
-                navID.StopSkidding();
-                obj.gameObject.GetComponent<CapsuleCollider>().isTrigger = true;
-                obj.gameObject.transform.GetComponent<CharacterControllerBanana>().enabled = true;
-                StartCoroutine(MuffinLiveTimer());
-            }
-            else
-            {
-                StartCoroutine(MuffinLiveTimer());
-            }
+            navID.StopSkidding();
+            obj.gameObject.GetComponent<CapsuleCollider>().isTrigger = true;
+            obj.gameObject.transform.GetComponent<CharacterControllerBanana>().enabled = true;
+            StartCoroutine(MuffinLiveTimer());
         }
-
+        else
+        {
+            StartCoroutine(MuffinLiveTimer());
+        }
     }
 
     //for worldMode
@@ -177,13 +90,16 @@ public class BananaMuffin : MuffinElement
         triggerScript.DeactivateMuffin(PhotonView.Get(gameObject).ViewID);
     }
 
-    IEnumerator SplatPlay()
+    /// <summary>
+    /// Shows the peel and fades the muffin; SplatPlay in BananaMuffin.cs waits for it.
+    /// </summary>
+    IEnumerator PeelPlay()
     {
         var ps = bananaPeel.transform.Find("BananaPeel").GetComponent<ParticleSystem>();
         var ps2 = transform.Find("explode_effect").GetComponent<ParticleSystem>();
         yield return new WaitForSeconds(ps.main.duration);
         photonView.RPC("BananaPeelEffectSync", RpcTarget.All, PhotonView.Get(bananaPeel).ViewID, true);
-        StartCoroutine(FadeAway());
+        yield return StartCoroutine(FadeAway());
 
 
     }

@@ -1,10 +1,11 @@
 using System.Collections;
 using System.Linq;
 using Muffin.Data;
+using EllaVia.Motion;
 using Photon.Pun;
 using UnityEngine;
 
-public class BananaMuffin : MuffinElement {
+public partial class BananaMuffin : MuffinElement {
     public float muffinLiveTime;
     public int pointsAdded;
     public int pointsRemoved;
@@ -40,6 +41,9 @@ public class BananaMuffin : MuffinElement {
         splat = gameObject.transform.Find ("Splat!").GetComponent<ParticleSystem> ();
         rigidBody = GetComponent<Rigidbody> ();
         rigidBody.useGravity = true;
+        patchMuffinIsLive = false;
+        navID = muffinHitInterface.GetComponent<OPPMNavigation>();
+        muffinCollider = muffinHitInterface.GetComponentInChildren<Collider>();
         base.photonView.RPC ("BananaChangeRadius", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, inactiveRadius);
         // Chocolate is detected by a child whose name contains "Chocolate" and whose renderer is
         // enabled. Each such child must have a MeshRenderer.
@@ -56,7 +60,16 @@ public class BananaMuffin : MuffinElement {
     /// Turns off gravity and enables homing until the live timer ends or the muffin hits something.
     /// </summary>
     public void BananaEffect () {
-        StartCoroutine (BananaLiveTimer ());
+        muffinHit = false;
+        photonView.RPC("BananaActiveSync", RpcTarget.All, PhotonView.Get(gameObject).ViewID, true);
+
+        //Checking if Basic muffin has chocolate Top
+        hasChocolate = gameObject.GetComponentsInChildren<Transform>().Any(ITEM => ITEM.gameObject.name.Contains("Chocolate") && ITEM.gameObject.GetComponent<MeshRenderer>().enabled == true);
+
+        // A patch stays until a player runs into it.
+        if (patchMode == false) {
+            StartCoroutine (BananaLiveTimer ());
+        }
 
         muffinIsLive = true;
         muffinCanHome = true;
@@ -78,7 +91,7 @@ public class BananaMuffin : MuffinElement {
             bananaHum.Stop ();
             base.photonView.RPC ("ObjectActivitySync", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, false);
 
-            if (obj.gameObject.CompareTag ("Player")) {
+            if (obj.gameObject.CompareTag ("Player") && muffinHit == false) {
                 // Chocolate shifts the result both ways. For example, with pointsRemoved -10,
                 // pointsAdded 10 and chocolatePoints 5, the victim changes by -15 and the owner by
                 // 15.
@@ -114,6 +127,7 @@ public class BananaMuffin : MuffinElement {
                 }
 
                 StartCoroutine (SplatPlay ());
+                KnockBack (obj);
             }
 
         }
@@ -156,13 +170,14 @@ public class BananaMuffin : MuffinElement {
     }
 
     /// <summary>
-    /// Waits for the splat to finish before clearing wasTriggered and deactivating, then puts
-    /// gravity back on.
+    /// Waits for the splat and the peel to finish before clearing wasTriggered and deactivating,
+    /// then puts gravity back on.
     /// </summary>
     IEnumerator SplatPlay () {
         base.photonView.RPC ("EffectActivitySync", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, true);
 
         yield return new WaitForSeconds (splat.main.duration);
+        yield return StartCoroutine (PeelPlay ());
         GetComponent<MuffinThrowTrigger> ().wasTriggered = false;
         triggerScript.DeactivateMuffin (PunExtensions.GetPhotonView (gameObject).ViewID);
         rigidBody.useGravity = true;

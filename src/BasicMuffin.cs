@@ -37,6 +37,7 @@ public class BasicMuffin : MuffinElement
 
     public void MuffinEffect()
     {
+        muffinHit = false;
        StartCoroutine( MuffinLiveTimer());
         muffinIsLive = true;
 

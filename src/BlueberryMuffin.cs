@@ -2,7 +2,6 @@ using System.Collections;
 using System.Linq;
 
 using UnityEngine;
-using UnityEngine.AI;
 
 using Photon.Pun;
 
@@ -100,6 +99,7 @@ public class BlueberryMuffin : MuffinElement
 
     public void BlueberryScatter()
     {
+        muffinHit = false;
         //Checking if Basic muffin has chocolate Top
         if ((gameObject.GetComponentsInChildren<Transform>().Any(ITEM => ITEM.gameObject.name.Contains("Chocolate") && ITEM.gameObject.GetComponent<MeshRenderer>().enabled == true)))
         {

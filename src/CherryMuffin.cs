@@ -43,6 +43,7 @@ public class CherryMuffin : MuffinElement
 
     public void CherryEffect()
     {
+        muffinHit = false;
 
         //fuse particle play
         photonView.RPC("FuseSync", RpcTarget.All, PhotonView.Get(gameObject).ViewID, true);

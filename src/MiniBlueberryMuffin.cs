@@ -31,7 +31,7 @@ public class MiniBlueberryMuffin : MuffinElement
                     scoreboardSync.ScoreChange(pointsRemoved - parentMuffin.chocolatePoints); //Remove points to hit player based on player points script
                 }
 
-                foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
+                foreach (ScoreboardSync ownerScoreboards in parentMuffin.GetComponent<MuffinThrowTrigger>().ownerScoreboards)
                 {
                     ownerScoreboards.ScoreChange(pointsAdded + parentMuffin.chocolatePoints); //Add points to the player that threw muffin
                                                                                  // display hit effect on victim 
@@ -48,7 +48,7 @@ public class MiniBlueberryMuffin : MuffinElement
 
                 }
 
-                foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
+                foreach (ScoreboardSync ownerScoreboards in parentMuffin.GetComponent<MuffinThrowTrigger>().ownerScoreboards)
                 {
 
                     ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin

@@ -14,9 +14,8 @@ public class MixingBowl : MonoBehaviour
     private void Update()
     {
         var parentAngle = transform.parent.rotation.eulerAngles.z;
-        // eulerAngles returns values from 0 to 360, so a negative range like this needs a signed
-        // angle to be met.
-        if (parentAngle < -150 && parentAngle > -210)
+        // eulerAngles returns values from 0 to 360, so a bowl turned over reads between 150 and 210.
+        if (parentAngle > 150 && parentAngle < 210)
         {
             CreateMuffin();
         }

@@ -1,4 +1,3 @@
-using ExitGames.Client.Photon.StructWrapping;
 using Photon.Pun;
 using UnityEngine;
 using Photon.Realtime;

@@ -2,7 +2,6 @@ using UnityEngine;
 using Photon.Pun;
 using Photon.Realtime;
 using EllaVia.Motion;
-using EllaVia.Motion_Navigation;
 using Muffin.Data;
 
 public class PlayerNetworkControl : MonoBehaviourPunCallbacks, IPunObservable

@@ -1,6 +1,7 @@
 using Muffin.Data;
 using UnityEngine;
 using Photon.Pun;
+using Photon.Realtime;
 using System.Collections;
 using UnityEngine.SceneManagement;
 using VRTK;

@@ -8,6 +8,7 @@ using System.Linq;
 using UnityEngine.SceneManagement;
 using VRTK;
 using ExitGames.Client.Photon;
+using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 
 /// <summary>

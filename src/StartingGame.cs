@@ -124,19 +124,23 @@ public class StartingGame : MonoBehaviourPunCallbacks
     //done locally
     public void RedLogoToggle()
     {
+        redLogo.SetActive(!redLogo.activeSelf);
     }
 
     //done locally
     public void BlueLogoToggle()
     {
+        blueLogo.SetActive(!blueLogo.activeSelf);
     }
     //done locally
     public void GreenLogoToggle()
     {
+        greenLogo.SetActive(!greenLogo.activeSelf);
     }
     //done locally
     public void YellowLogoToggle()
     {
+        yellowLogo.SetActive(!yellowLogo.activeSelf);
     }
 
     [PunRPC]
