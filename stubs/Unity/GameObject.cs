@@ -1,4 +1,4 @@
-// Stand-in for Unity's GameObject and scene bookkeeping (no Unity here): components, activation and the messages it sends, Destroy, serialized-field defaults, Instantiate.
+// Stand-in for Unity's GameObject (no Unity here): components, activation, messages by reflection, Destroy, serialized fields, Instantiate.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -240,11 +240,18 @@ internal static class World
         var src = original as GameObject ?? (original as Component)?.gameObject;
         if (!src) throw new ArgumentException("The Object you want to instantiate is null or not a GameObject or component.");
         var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
+        GameObject copy;
         building++;
-        var copy = Copy(src, map);
-        foreach (var (k, v) in map.Where(p => !(p.Key is GameObject || p.Key is Transform)))
-            foreach (var f in Fields(k.GetType())) f.SetValue(v, CopyValue(f.GetValue(k), map, 0));
-        building--;
+        try
+        {
+            copy = Copy(src, map);
+            foreach (var (k, v) in map.Where(p => !(p.Key is GameObject || p.Key is Transform)))
+                foreach (var f in Fields(k.GetType())) f.SetValue(v, CopyValue(f.GetValue(k), map, 0));
+        }
+        finally
+        {
+            building--;
+        }
         copy.name = src.name + "(Clone)";
         Transform t = copy.transform, st = src.transform;
         if (position.HasValue || parent is null || stays)
