@@ -38,6 +38,7 @@ public class BasicMuffin : MuffinElement
     public void MuffinEffect()
     {
         muffinHit = false;
+        hasChocolate = gameObject.GetComponentsInChildren<Transform>().Any(ITEM => ITEM.gameObject.name.Contains("Chocolate") && ITEM.gameObject.GetComponent<MeshRenderer>().enabled == true);
        StartCoroutine( MuffinLiveTimer());
         muffinIsLive = true;
 

@@ -115,13 +115,15 @@ public static class Physics
         resting.Clear();
         var cols = Live();
         var statics = cols.Where(c => !c.isTrigger && c.Body is null).ToList();
-        foreach (var rb in Scene().SelectMany(g => g.comps.OfType<Rigidbody>()).ToList())
+        var bodies = Scene().SelectMany(g => g.comps.OfType<Rigidbody>()).ToList();
+        var start = bodies.ToDictionary(b => b, b => b.transform.position); // a body is not carried by a parent body
+        foreach (var rb in bodies)
         {
             if (rb.useGravity) rb.velocity.y += Gravity * Time.deltaTime;
             var mine = cols.Where(c => !c.isTrigger && c.Body == rb).ToList();
             bool Hits() => mine.Any(m => statics.Any(s => m.Shape.Touches(s.Shape)));
             var t = rb.transform;
-            Vector3 from = t.position, step = rb.velocity * Time.deltaTime;
+            Vector3 from = start[rb], step = rb.velocity * Time.deltaTime;
             t.position = from + step;
             if (Hits())
             {
