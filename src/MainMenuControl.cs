@@ -332,6 +332,8 @@ public class MainMenuControl : MonoBehaviourPunCallbacks {
             case ButtonInputTypes.CustomMatch:
                 HeadsetFader.Fade(Color.black, .5f);
                 yield return new WaitForSeconds(.5f);
+                // The toggles and slider may have changed since the host game menu opened.
+                customSettingsScript.SetValues();
                 roomListUpdater.HostRoom();
                 break;
             case ButtonInputTypes.Credits:
