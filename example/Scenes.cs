@@ -373,8 +373,8 @@ public static class Scenes
         (s.vacuum, s.obtained) = (Add<Vacuum>(vac), Add<IngredientObtained>(vac));
         s.vacuum.vacuumTrigger = Child(vac, "Suction", 0, 0, 0.5f, $"P{n + 1}Vacuum");
         Box(s.vacuum.vacuumTrigger, 0.6f, 0.6f, 0.6f, true);
-        s.nozzle = Child(vac, "Nozzle").transform;
-        Ball(Child(vac, "SuckedUp", 0, 0, 0, $"P{n + 1}SuckedUp"), 0.05f, true);
+        s.nozzle = Child(vac, "Nozzle", 0, 0, 0.2f).transform;
+        Ball(Child(vac, "SuckedUp", 0, 0, 0.2f, $"P{n + 1}SuckedUp"), 0.05f, true);
         return s;
     }
 
