@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Starts the reset timer of a dropped ingredient or muffin when it lands on the floor; picking it
-/// up before the timer ends clears isInReset, so it stays.
+/// up before the timer ends clears isInReset and stops the timer, so it stays (and waits anew if
+/// dropped again).
 /// </summary>
 public class FloorReset : MonoBehaviour
 {
@@ -27,6 +28,7 @@ public class FloorReset : MonoBehaviour
         ResetIngred ingredient = GetComponent<ResetIngred>();
         if (ingredient != null)
         {
+            ingredient.StopAllCoroutines();
             ingredient.isInReset = onFloor;
             if (onFloor) ingredient.StartCoroutine(ingredient.ResetTimer());
         }
@@ -34,6 +36,7 @@ public class FloorReset : MonoBehaviour
         MuffinDropReset muffin = GetComponent<MuffinDropReset>();
         if (muffin != null)
         {
+            muffin.StopAllCoroutines();
             muffin.isInReset = onFloor;
             if (onFloor) muffin.StartCoroutine(muffin.ResetTimer());
         }

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Counts batter cups coming in and muffins going out, since a cup becomes a muffin while in the
-/// oven.
+/// oven. Only a cup's MeshCollider and a muffin's BoxCollider count, so each is counted once.
 /// </summary>
 public class OvenCount : MonoBehaviour
 {
@@ -10,7 +10,7 @@ public class OvenCount : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
-        if (other.gameObject.CompareTag("BatterCup"))
+        if (other is MeshCollider && other.gameObject.CompareTag("BatterCup"))
         {
             muffinsInOven++;
         }
@@ -18,7 +18,7 @@ public class OvenCount : MonoBehaviour
 
     private void OnTriggerExit(Collider other)
     {
-        if (other.gameObject.CompareTag("Muffin"))
+        if (other is BoxCollider && other.gameObject.CompareTag("Muffin"))
         {
             muffinsInOven--;
         }
