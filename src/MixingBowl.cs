@@ -8,14 +8,14 @@ public class MixingBowl : MonoBehaviour
     private bool _canMakeMuffin;
 
     /// <summary>
-    /// A prefab is created on every frame that the parent's z angle lies in this range;
-    /// _canMakeMuffin is not checked here.
+    /// A prefab is created when the parent's z angle lies in this range and an ingredient has gone in
+    /// since the last one.
     /// </summary>
     private void Update()
     {
         var parentAngle = transform.parent.rotation.eulerAngles.z;
         // eulerAngles returns values from 0 to 360, so a bowl turned over reads between 150 and 210.
-        if (parentAngle > 150 && parentAngle < 210)
+        if (_canMakeMuffin && parentAngle > 150 && parentAngle < 210)
         {
             CreateMuffin();
         }

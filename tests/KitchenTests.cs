@@ -214,18 +214,34 @@ public class KitchenTests
         Assert.Equal(0, a.ovenCount.muffinsInOven);
     }
 
+    // The bowl's muffins are copies of the prefab, which stands at the origin.
+    static int BowlMuffins() =>
+        Physics.OverlapSphere(Vector3.zero, 1).Where(c => c.CompareTag("Muffin")).Select(c => c.gameObject).Distinct().Count();
+
+    static void Tip(float z)
+    {
+        a.bowl.transform.parent.rotation = Quaternion.Euler(0, 0, z);
+        EngineLoop.Run(0.1f);
+    }
+
     [Theory]
-    [InlineData(180, true)]
-    [InlineData(155, true)]
-    [InlineData(0, false)]
-    public void TippingTheMixingBowlOverMakesAMuffin(float z, bool made)
+    [InlineData(180, 1)]
+    [InlineData(155, 1)]
+    [InlineData(0, 0)]
+    public void TippingTheMixingBowlOverMakesOneMuffinPerFilling(float z, int made)
     {
         Harness.Load(4);
         Go();
-        a.bowl.transform.parent.rotation = Quaternion.Euler(0, 0, z);
+        Tip(180);
+        Assert.Equal(0, BowlMuffins());
+        Tip(0);
+        Hands.Move(Item("cherry"), a.bowl.transform.position);
         EngineLoop.Frame();
-        // The bowl's muffin is a copy of the prefab, which stands at the origin.
-        Assert.Equal(made, Physics.OverlapSphere(Vector3.zero, 0.3f).Any(c => c.CompareTag("Muffin")));
+        Tip(z);
+        Assert.Equal(made, BowlMuffins());
+        Tip(0);
+        Tip(180);
+        Assert.Equal(1, BowlMuffins());
     }
 
     [Fact]
