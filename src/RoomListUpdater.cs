@@ -168,9 +168,7 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
     {
         joinRoomCode = code;
 
-        // Contains matches any room whose name includes the code, so a partial code can pass this
-        // check.
-        if(currentRoomList.Any(room => room.Name.Contains(code) && room.IsOpen))
+        if(currentRoomList.Any(room => room.Name == code && room.IsOpen))
         {
             StartCoroutine(JoinGameFade());
         }    

@@ -184,6 +184,7 @@ public class MenuTests
 
     [Theory]
     [InlineData("99999", true)]
+    [InlineData("543", true)]
     [InlineData("54321", false)]
     public void AJoinThatCannotBeMadeShowsTheFailedPanelWhichFades(string code, bool open)
     {
