@@ -87,6 +87,7 @@ public partial class BananaMuffin : MuffinElement
         navID.StopSkidding();
 
         GetComponent<MuffinThrowTrigger>().wasTriggered = false;
+        muffinIsLive = false;
         triggerScript.DeactivateMuffin(PhotonView.Get(gameObject).ViewID);
     }
 

@@ -179,6 +179,7 @@ public partial class BananaMuffin : MuffinElement {
         yield return new WaitForSeconds (splat.main.duration);
         yield return StartCoroutine (PeelPlay ());
         GetComponent<MuffinThrowTrigger> ().wasTriggered = false;
+        muffinIsLive = false;
         triggerScript.DeactivateMuffin (PunExtensions.GetPhotonView (gameObject).ViewID);
         rigidBody.useGravity = true;
 
@@ -192,6 +193,7 @@ public partial class BananaMuffin : MuffinElement {
         bananaHum.Stop ();
         base.photonView.RPC ("BananaChangeRadius", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, inactiveRadius);
         GetComponent<MuffinThrowTrigger> ().wasTriggered = false;
+        muffinIsLive = false;
         triggerScript.DeactivateMuffin (PunExtensions.GetPhotonView (gameObject).ViewID);
         rigidBody.useGravity = true;
     }

@@ -121,6 +121,7 @@ public class BasicMuffin : MuffinElement
       yield return new WaitForSeconds(ps.main.duration);
 
         GetComponent<MuffinThrowTrigger>().wasTriggered = false;
+        muffinIsLive = false;
         triggerScript.DeactivateMuffin(PhotonView.Get(gameObject).ViewID);
 
     }
@@ -130,6 +131,7 @@ public class BasicMuffin : MuffinElement
         yield return new WaitForSeconds(muffinLiveTime);
 
         GetComponent<MuffinThrowTrigger>().wasTriggered = false;
+        muffinIsLive = false;
         triggerScript.DeactivateMuffin(PhotonView.Get(gameObject).ViewID);
 
     }

@@ -216,6 +216,8 @@ public class BlueberryMuffin : MuffinElement
         hasChocolate = false;
 
         GetComponent<MuffinThrowTrigger>().wasTriggered = false;
+        GetComponent<MuffinThrowTrigger>().trail.SetActive(false);
+        muffinIsLive = false;
         yield return null;
     }
 

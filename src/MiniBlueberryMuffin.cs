@@ -16,6 +16,12 @@ public class MiniBlueberryMuffin : MuffinElement
         pointsRemoved = parentMuffin.pointsRemoved;
     }
 
+    // Shown again each time the blueberry scatters it, since SplatPlay hides it.
+    private void OnEnable()
+    {
+        GetComponent<MeshRenderer>().enabled = true;
+    }
+
     private void OnTriggerEnter(Collider obj)
     {
 

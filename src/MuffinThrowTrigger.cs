@@ -89,6 +89,7 @@ public class MuffinThrowTrigger : MonoBehaviourPunCallbacks
             }
         }
 
+        trail.SetActive(false);
         muffin.SetActive(false);
     }
 

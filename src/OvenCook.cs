@@ -228,6 +228,7 @@ public class OvenCook : MonoBehaviourPunCallbacks
             Quaternion cupRot = col.transform.rotation;
             
             GameObject spawnedMuffin = objPooler.SpawnMuffinFromPool("burntMuffin", cupPos, cupRot);
+            spawnedMuffin.GetComponent<MuffinThrowTrigger>().ownerScoreboards = stationScoreboards;
             this.photonView.RPC("ObjectActivitySync",RpcTarget.AllBuffered, spawnedMuffin.GetPhotonView().ViewID, true);
             
             this.photonView.RPC("ObjectActivitySync",RpcTarget.AllBuffered, col.gameObject.GetPhotonView().ViewID, false);

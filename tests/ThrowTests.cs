@@ -47,6 +47,36 @@ public class ThrowTests : IDisposable
         return muffin;
     }
 
+    // Once the match has started: a batter cup, with the ingredient touched to it, baked in station 0's
+    // oven (left in to burn if asked); the muffin the oven handed out. The bake's points stay on board 0.
+    static GameObject FromOven(Scenes.ArenaScene a, string ingredient = null, bool burn = false)
+    {
+        var cup = a.Spawned("BatterCup");
+        Hands.Grab(cup);
+        Hands.Move(cup, a.counterSpot);
+        EngineLoop.Frame();
+        if (ingredient != null)
+        {
+            Hands.Grab(a.Spawned(ingredient));
+            Hands.Touch(a.Spawned(ingredient), cup);
+        }
+        Hands.Move(cup, a.ovenSpot);
+        Hands.Release(cup);
+        EngineLoop.Frame();
+        a.door.transform.position = a.doorClosed;
+        EngineLoop.Run(a.oven.cookTime + (burn ? a.oven.burnTime : 0) + 0.1f);
+        a.door.transform.position = a.doorOpen;
+        EngineLoop.Frame();
+        return a.Muffins.Single(m => m.activeSelf);
+    }
+
+    static void StartMatch(Scenes.ArenaScene a)
+    {
+        Hands.Press(a.startingGame.ButtonPressed);
+        Hands.Press(a.startingGame.ButtonPressed);
+        Assert.True(EngineLoop.RunUntil(() => a.IngredientsShown, 10));
+    }
+
     static void Throw(GameObject muffin, Vector3 from, Vector3 velocity)
     {
         Hands.Grab(muffin);
@@ -59,25 +89,28 @@ public class ThrowTests : IDisposable
         Throw(muffin, player.transform.position + new Vector3(-2, 1.2f, 0), new Vector3(4, 0, 0));
 
     [Theory]
-    [InlineData("regularMuffin", true)]
-    [InlineData("burntMuffin", false)]
-    public void APlainMuffinScoresTheHitPlayerDownAndTheThrowerUpFlashesAndGoesBack(string entry, bool splats)
+    [InlineData(false)]
+    [InlineData(true)]
+    public void APlainMuffinScoresTheHitPlayerDownAndTheThrowerUpFlashesAndGoesBack(bool burnt)
     {
         var a = Harness.ArenaInRoom(2);
         var p = Players(a);
-        var muffin = Bake(a, entry);
+        StartMatch(a);
+        var muffin = FromOven(a, burn: burnt);
+        Assert.Equal(burnt, muffin.name.Contains("Burnt"));
+        int baked = Board(a, 0);
 
         ThrowAt(muffin, p[1]);
 
         Assert.True(muffin.GetComponent<MuffinThrowTrigger>().trail.activeSelf);
         Assert.True(muffin.GetComponent<AudioSource>().isPlaying);
         Assert.True(EngineLoop.RunUntil(() => hits.Count > 0, 1));
-        Assert.Equal((-10, 10, 0), (Board(a, 1), Board(a, 0), Board(a, 2)));
+        Assert.Equal((-10, 10, 0), (Board(a, 1), Board(a, 0) - baked, Board(a, 2)));
         Assert.Equal(new[] { Enums.DamageTypes.Normal }, hits);
         Assert.True(p[1].GetComponent<DamageFlash>().flash.activeSelf);
-        Assert.Equal(splats, muffin.transform.Find("Splat!").GetComponent<ParticleSystem>().isPlaying);
+        Assert.Equal(!burnt, muffin.transform.Find("Splat!").GetComponent<ParticleSystem>().isPlaying);
         Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf, 4.5f));
-        Assert.Equal((-10, 10), (Board(a, 1), Board(a, 0)));
+        Assert.Equal((-10, 10), (Board(a, 1), Board(a, 0) - baked));
         Assert.False(muffin.GetComponent<MuffinThrowTrigger>().wasTriggered);
     }
 
@@ -217,27 +250,48 @@ public class ThrowTests : IDisposable
         Assert.DoesNotContain(Debug.Messages, m => m.Contains("Exception"));
     }
 
+    // The first throw hits player 1 or misses everyone; then the oven hands the same muffin out again.
     [Theory]
-    [InlineData("regularMuffin")]
-    [InlineData("blueberryMuffin")]
-    [InlineData("cherryMuffin")]
-    [InlineData("bananaMuffin")]
-    public void ThePooledMuffinHandedOutAgainScoresAgain(string entry)
+    [InlineData("regularMuffin", null, false)]
+    [InlineData("blueberryMuffin", "blueberry", true)]
+    [InlineData("cherryMuffin", "cherry", true)]
+    [InlineData("bananaMuffin", "banana", false)]
+    public void APooledMuffinHandedOutAgainIsInertUntilThrownAndThenScoresAgain(string entry, string ingredient, bool hitFirst)
     {
         var a = Harness.ArenaInRoom(2);
         var p = Players(a);
-        var muffin = Bake(a, entry);
-        ThrowAt(muffin, p[1]);
-        Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf, 4.5f));
-
-        // The pool hands the same muffin out again once the others had their turn.
-        while (a.pooler.SpawnMuffinFromPool(entry, a.ovenSpot, Quaternion.identity) != muffin)
+        StartMatch(a);
+        var muffin = FromOven(a, ingredient);
+        var minis = muffin.GetComponent<BlueberryMuffin>()?.miniMuffins ?? new GameObject[0];
+        if (hitFirst)
         {
+            ThrowAt(muffin, p[1]);
         }
-        ThrowAt(Show(a, muffin), p[2]);
-
+        else
+        {
+            Throw(muffin, new Vector3(2, 0.5f, 3), new Vector3(-4, 0, 0));
+        }
         Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf, 4.5f));
-        Assert.True(Board(a, 1) < 0);
-        Assert.Equal((Board(a, 1), -2 * Board(a, 1)), (Board(a, 2), Board(a, 0)));
+        Assert.Equal(hitFirst, Board(a, 1) < 0);
+
+        var queue = a.pooler.muffinDictionary[entry];
+        while (queue.Peek() != muffin.GetPhotonView().ViewID.ToString())
+        {
+            a.pooler.SpawnMuffinFromPool(entry, a.ovenSpot, Quaternion.identity);
+        }
+        Assert.Same(muffin, FromOven(a, ingredient));
+        Assert.False(muffin.GetComponent<MuffinThrowTrigger>().trail.activeSelf);
+        var boards = (Board(a, 1), Board(a, 0));
+        Throw(muffin, p[1].transform.position + new Vector3(-0.6f, 1.2f, 0), new Vector3(1.2f, 0, 0));
+        EngineLoop.Run(1.5f);
+        Assert.Equal(boards, (Board(a, 1), Board(a, 0)));
+
+        ThrowAt(muffin, p[2]);
+
+        Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf || minis.All(m => m.activeSelf), 4.5f));
+        Assert.All(minis, m => Assert.True(m.GetComponent<MeshRenderer>().enabled));
+        Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf, 4.5f));
+        Assert.True(Board(a, 2) < 0);
+        Assert.Equal(boards.Item2 - Board(a, 2), Board(a, 0));
     }
 }
