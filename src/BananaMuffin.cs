@@ -102,10 +102,8 @@ public partial class BananaMuffin : MuffinElement {
 
                     foreach (var t in GetComponent<MuffinThrowTrigger>().ownerScoreboards) {
                         t.ScoreChange (pointsAdded + chocolatePoints);
-                        // Called once per owner scoreboard, so several boards produce several
-                        // effects.
-                        ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
                     }
+                    ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
 
                 } else {
                     foreach (var t in obj.gameObject.GetComponent<PlayerPoints> ().scoreboards) {
@@ -114,8 +112,8 @@ public partial class BananaMuffin : MuffinElement {
 
                     foreach (var t in GetComponent<MuffinThrowTrigger>().ownerScoreboards) {
                         t.ScoreChange(pointsAdded);
-                        ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
                     }
+                    ShowDamageEffect(transform.position, Enums.DamageTypes.Banana);
                 }
 
                 base.photonView.RPC ("BananaChangeRadius", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, inactiveRadius);

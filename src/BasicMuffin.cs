@@ -62,9 +62,9 @@ public class BasicMuffin : MuffinElement
 
                     ownerScoreboards.ScoreChange(pointsAdded + chocolatePoints); //Add points to the player that threw muffin
                 
-                    // display hit effect on victim 
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.Normal);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.Normal);
 
             }
             else
@@ -80,9 +80,9 @@ public class BasicMuffin : MuffinElement
                 {
 
                     ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin
-                    // display hit effect on victim 
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.Normal);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.Normal);
             }
 
             muffinHit = true;

@@ -64,10 +64,10 @@ public class BlueberryMuffin : MuffinElement
                 foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
                 {
                     ownerScoreboards.ScoreChange(pointsAdded + chocolatePoints); //Add points to the player that threw muffin
-                                                                                 // display hit effect on victim 
                     
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.BlueBerry);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.BlueBerry);
 
             }
             else
@@ -84,9 +84,9 @@ public class BlueberryMuffin : MuffinElement
 
                     ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin
                     
-                    // display hit effect on victim 
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.BlueBerry);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.BlueBerry);
             }
             muffinHit = true;
 

@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Collections;
+using System.Collections.Generic;
 
 using UnityEngine;
 using Photon.Pun;
@@ -32,8 +33,6 @@ public class CherryMuffin : MuffinElement
     public GameObject regExplosion;
     public GameObject chocoExplosion;
 
-    private bool muffinHit;
-
     void Awake()
     {
         triggerScript = GetComponent<MuffinThrowTrigger>();
@@ -43,7 +42,6 @@ public class CherryMuffin : MuffinElement
 
     public void CherryEffect()
     {
-        muffinHit = false;
 
         //fuse particle play
         photonView.RPC("FuseSync", RpcTarget.All, PhotonView.Get(gameObject).ViewID, true);
@@ -85,9 +83,10 @@ public class CherryMuffin : MuffinElement
         sparkler.Stop();
         print("##cherry physics overlap complete");
 
+        List<GameObject> playersHit = new List<GameObject>();
         foreach (Collider col in objectsHit)
         {
-            if (col.gameObject.CompareTag("Player") && muffinHit == false)
+            if (col.gameObject.CompareTag("Player") && !playersHit.Contains(col.gameObject))
             {
                 if (hasChocolate == true)
                 {
@@ -100,10 +99,10 @@ public class CherryMuffin : MuffinElement
                     foreach (ScoreboardSync ownerScoreboards in GetComponent<MuffinThrowTrigger>().ownerScoreboards)
                     {
                         ownerScoreboards.ScoreChange(pointsAdded + chocolatePoints); //Add points to the player that threw muffin
-                                                                                     // display hit effect on victim 
                         
-                        ShowDamageEffect(transform.position, Enums.DamageTypes.Cherry);
                     }
+                    // display hit effect on victim
+                    ShowDamageEffect(transform.position, Enums.DamageTypes.Cherry);
 
                 }
                 else
@@ -119,11 +118,11 @@ public class CherryMuffin : MuffinElement
                     {
                         ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin
                         
-                        // display hit effect on victim 
-                        ShowDamageEffect(transform.position, Enums.DamageTypes.Cherry);
                     }
+                    // display hit effect on victim
+                    ShowDamageEffect(transform.position, Enums.DamageTypes.Cherry);
                 }
-                muffinHit = true;
+                playersHit.Add(col.gameObject);
 
                 var flash = col.GetComponent<DamageFlash>();
                 if (flash != null)

@@ -348,9 +348,10 @@ public class MainMenuControl : MonoBehaviourPunCallbacks {
                 RemoveHeadset.gameObject.SetActive(true);
                 break;
             case ButtonInputTypes.SinglePlayer:
-                // Offline mode is set after Disconnect is called, and the user data flag is kept
-                // in step with PhotonNetwork.OfflineMode.
+                // Offline mode can only start once the disconnect has finished, and the user data
+                // flag is kept in step with PhotonNetwork.OfflineMode.
                 PhotonNetwork.Disconnect();
+                while (PhotonNetwork.IsConnected) yield return null;
                 PhotonNetwork.OfflineMode = true;
                 DataLoader.Instance.UserData.Offline = true;
                 HeadsetFader.Fade(Color.black, .5f);

@@ -40,10 +40,10 @@ public class MiniBlueberryMuffin : MuffinElement
                 foreach (ScoreboardSync ownerScoreboards in parentMuffin.GetComponent<MuffinThrowTrigger>().ownerScoreboards)
                 {
                     ownerScoreboards.ScoreChange(pointsAdded + parentMuffin.chocolatePoints); //Add points to the player that threw muffin
-                                                                                 // display hit effect on victim 
                     
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.MiniBlueBerry);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.MiniBlueBerry);
             }
             else
             {
@@ -58,10 +58,10 @@ public class MiniBlueberryMuffin : MuffinElement
                 {
 
                     ownerScoreboards.ScoreChange(pointsAdded); //Add points to the player that threw muffin
-                    // display hit effect on victim 
                     
-                    ShowDamageEffect(transform.position, Enums.DamageTypes.MiniBlueBerry);
                 }
+                // display hit effect on victim
+                ShowDamageEffect(transform.position, Enums.DamageTypes.MiniBlueBerry);
             }
 
 

@@ -30,7 +30,7 @@ public class MuffinDropReset : MonoBehaviourPunCallbacks {
         foreach (var t in choco) {
 
             if (t.name.Contains ("Chocolate Top")) {
-                if (GetComponent<MeshRenderer> ()) {
+                if (t.GetComponent<MeshRenderer> ()) {
                     t.GetComponent<MeshRenderer> ().enabled = false;
                 }
             }

@@ -11,7 +11,7 @@ public class NetworkManager : MonoBehaviour
     public string BugRptPath = "http://www.studio.example/Beta/BugReport/post.php";
 
     [Tooltip("Version Update Path (Local Json preferred)")]
-    public string UpdatePath = "http://studio.example/Beta/MuffinFight/Updates/action-";
+    public string UpdatePath = "https://studio.example/Beta/MuffinFight/Updates/action-";
 
     [Tooltip("Delay after sending message to client of a critical issue/update prior to the program terminating.")]
     public float ExitDelay = 5;

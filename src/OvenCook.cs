@@ -215,9 +215,7 @@ public class OvenCook : MonoBehaviourPunCallbacks
     IEnumerator BurnTimer()
     {
         yield return new WaitForSeconds(burnTime);
-        speaker.clip = sizle;
-        speaker.Play();
-        itemsInOven = Physics.OverlapBox(this.gameObject.transform.position, new Vector3(0.4f, 0.4f, 0.4f), Quaternion.identity);
+        Collider[] itemsInOven = Physics.OverlapBox(this.gameObject.transform.position, new Vector3(0.4f, 0.4f, 0.4f), Quaternion.identity);
         bool muffinsBurned = false;
         // Only muffins with a BoxCollider count, so a muffin with several colliders is burned only
         // once.
@@ -241,7 +239,9 @@ public class OvenCook : MonoBehaviourPunCallbacks
         }
        
        if(muffinsBurned){
-            this.photonView.RPC("SmokePlay", RpcTarget.AllBuffered);
+            speaker.clip = sizle;
+            speaker.Play();
+            this.photonView.RPC("SmokePlay", RpcTarget.All);
         }
     }
 

@@ -18,7 +18,7 @@ public class PlayerNetworkControl : MonoBehaviourPunCallbacks, IPunObservable
         base.OnEnable();
 
         //If this is a dummied up AI client or a debug client
-        if (DataLoader.Instance.SessionData.DummyAutoPlay || (Application.isEditor && DebugAuto))
+        if (photonView.IsMine && (DataLoader.Instance.SessionData.DummyAutoPlay || (Application.isEditor && DebugAuto)))
         {
             var root = this.gameObject.transform.root.gameObject;
             root.transform.position += new Vector3(0f, 2, 0);            

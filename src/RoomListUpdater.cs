@@ -21,7 +21,7 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
     
     private string gameVersion = "1";
 
-    public List<RoomInfo> currentRoomList;
+    public List<RoomInfo> currentRoomList = new List<RoomInfo>();
 
     public CanvasGroup joinFailedCanvas;
 
@@ -55,14 +55,13 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
     public override void OnRoomListUpdate(List<RoomInfo> roomList)
     {
         base.OnRoomListUpdate(roomList);
-        // The list is rebuilt on each update, so it holds only the rooms named in the latest
-        // callback.
-        currentRoomList = new List<RoomInfo>();
-        
-
+        // Each update names only the rooms that changed; a room gone from the lobby comes marked
+        // as removed.
         foreach(RoomInfo info in roomList)
         {
-            currentRoomList.Add(info);
+            currentRoomList.RemoveAll(room => room.Name == info.Name);
+            if (!info.RemovedFromList)
+                currentRoomList.Add(info);
             Debug.Log("# LIST UPDATED WITH" + info.Name); 
         }
         Debug.Log("# LIST UPDATE COMPLETE");
@@ -113,7 +112,6 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
                 roomCode = Random.Range(10000, 99999).ToString();
                 
                 
-                // Throws if no room list update has arrived yet, because the list is still unset.
                 if (currentRoomList.Any(roomInfo => roomInfo.Name == roomCode))
                 {
                     roomCodeIrrelevant = false;
@@ -206,7 +204,9 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
     {
         base.OnJoinedRoom();
 
-        PhotonNetwork.LoadLevel(DataLoader.Instance.SessionData.SceneCustom);
+        // The creator has already loaded the scene in OnCreatedRoom.
+        if (!PhotonNetwork.IsMasterClient)
+            PhotonNetwork.LoadLevel(DataLoader.Instance.SessionData.SceneCustom);
 
     }
     #endregion

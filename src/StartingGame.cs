@@ -39,8 +39,14 @@ public class StartingGame : MonoBehaviourPunCallbacks
 
     public GameObject roomCode;
 
+    private bool pressed;
+
     public void ButtonPressed()
     {
+        // Each client counts once, however often its button is pressed.
+        if (pressed)
+            return;
+        pressed = true;
         // Buffered, so a player who joins later replays every ready press and counts the same
         // total.
         photonView.RPC("PlayerReady", RpcTarget.AllBuffered);

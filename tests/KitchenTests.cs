@@ -2,7 +2,6 @@ using System.Linq;
 using Photon.Pun;
 using Photon.Realtime;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 public class KitchenTests
@@ -82,11 +81,9 @@ public class KitchenTests
     [Fact]
     public void AClientInAnotherMastersRoomMakesOnlyItsMuffinsAndClosesOnlyADoorItOwns()
     {
-        // Quick play again, into a room another player made.
-        Harness.ArenaInRoom(2);
-        PhotonNetwork.LeaveRoom();
+        // Quick play into a room another player made.
+        Harness.Load(2);
         PhotonServer.AddRoom("54321", new RoomOptions { MaxPlayers = 4 }, 1);
-        SceneManager.LoadScene(2);
         EngineLoop.Run(0.2f);
         a = Scenes.Arena;
         Assert.False(PhotonNetwork.IsMasterClient);

@@ -24,12 +24,13 @@ public class MatchTests
         var a = Harness.ArenaInRoom(3);
         var sg = a.startingGame;
         Hands.Press(sg.ButtonPressed);
+        Hands.Press(sg.ButtonPressed);
         EngineLoop.Run(4);
         Assert.Equal(1, sg.readyPlayers);
         Assert.True(PhotonNetwork.CurrentRoom.IsOpen && a.roomCode.activeSelf && a.preGameBall.activeSelf);
         AllShow(a, "");
 
-        Hands.Press(sg.ButtonPressed); // the second player's press
+        Hands.Press(() => sg.photonView.RPC("PlayerReady", RpcTarget.AllBuffered)); // the second player's press
         Assert.False(PhotonNetwork.CurrentRoom.IsOpen || a.roomCode.activeSelf || a.preGameBall.activeSelf);
         AllShow(a, "3");
         EngineLoop.Run(1);
@@ -69,7 +70,7 @@ public class MatchTests
         {
             var a = Harness.ArenaInRoom(3);
             a.startingGame.ButtonPressed();
-            a.startingGame.ButtonPressed();
+            a.startingGame.photonView.RPC("PlayerReady", RpcTarget.AllBuffered);
             Assert.True(EngineLoop.RunUntil(() => a.stations[0].countdownText.text == "GO!", 6));
             Assert.Equal(20, a.timer.remainingTime, 0.05);
             EngineLoop.Run(10.5f);

@@ -166,10 +166,33 @@ public class MenuTests
     }
 
     [Fact]
+    public void HostingBeforeTheRoomListHasComeLoadsTheCustomSceneOnce()
+    {
+        Harness.Load(1);
+        Assert.True(EngineLoop.RunUntil(() => PhotonNetwork.InLobby, 1)); // the list comes on the next frame
+        int loads = 0;
+        UnityEngine.Events.UnityAction<Scene, LoadSceneMode> count = (s, m) => loads++;
+        SceneManager.sceneLoaded += count;
+        try
+        {
+            Scenes.Lobby.rooms.HostRoom();
+            Assert.True(EngineLoop.RunUntil(() => InScene(3), 1));
+            EngineLoop.Frame();
+            Assert.Equal(1, loads);
+        }
+        finally
+        {
+            SceneManager.sceneLoaded -= count;
+        }
+    }
+
+    [Fact]
     public void JoiningACodeFromTheLobbyLoadsTheCustomSceneInThatRoom()
     {
         var lobby = InLobby();
         var other = PhotonServer.AddRoom("54321", new RoomOptions { MaxPlayers = 4 }, 1);
+        EngineLoop.Frame();
+        PhotonServer.AddRoom("11111", new RoomOptions { MaxPlayers = 4 }, 1); // the next update names only this one
         EngineLoop.Frame();
         Hands.Press(lobby.menu.JoinGame);
         EngineLoop.Run(0.6f);

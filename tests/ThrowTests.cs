@@ -73,7 +73,7 @@ public class ThrowTests : IDisposable
     static void StartMatch(Scenes.ArenaScene a)
     {
         Hands.Press(a.startingGame.ButtonPressed);
-        Hands.Press(a.startingGame.ButtonPressed);
+        Hands.Press(() => a.startingGame.photonView.RPC("PlayerReady", RpcTarget.AllBuffered)); // the second player's
         Assert.True(EngineLoop.RunUntil(() => a.IngredientsShown, 10));
     }
 
@@ -142,12 +142,13 @@ public class ThrowTests : IDisposable
     [InlineData(1f, false, -10)]
     [InlineData(3f, false, 0)]
     [InlineData(3f, true, -15)]
-    public void ACherryMuffinExplodesAfterItsFuseScoringAPlayerWithinItsRadiusWiderWithChocolate(float away, bool chocolate, int scored)
+    public void ACherryMuffinExplodesAfterItsFuseScoringEachPlayerWithinItsRadiusWiderWithChocolate(float away, bool chocolate, int scored)
     {
         var a = Harness.ArenaInRoom(2);
         var p = Players(a);
         var muffin = Bake(a, "cherryMuffin", chocolate);
         var cherry = muffin.GetComponent<CherryMuffin>();
+        p[2].transform.position = p[1].transform.position + new Vector3(0, 0, 0.6f); // both in the blast, on board 1
 
         // Lobbed straight up that far from the player, so it lands there.
         Throw(muffin, p[1].transform.position + new Vector3(-away, 1, 0), new Vector3(0, 3, 0));
@@ -157,8 +158,8 @@ public class ThrowTests : IDisposable
         Assert.Empty(hits);
         Assert.True(EngineLoop.RunUntil(() => cherry.regExplosion.activeSelf || cherry.chocoExplosion.activeSelf, 0.1f));
         Assert.Equal(chocolate, cherry.chocoExplosion.activeSelf);
-        Assert.Equal((scored, -scored, 0), (Board(a, 1), Board(a, 0), Board(a, 2)));
-        Assert.Equal(scored == 0 ? 0 : 1, hits.Count);
+        Assert.Equal((2 * scored, -2 * scored, 0), (Board(a, 1), Board(a, 0), Board(a, 2)));
+        Assert.Equal(scored == 0 ? 0 : 2, hits.Count);
         EngineLoop.Run(0.45f);
         Assert.True(muffin.activeSelf);
         Assert.True(EngineLoop.RunUntil(() => !muffin.activeSelf, 0.1f));

@@ -12,7 +12,7 @@ namespace Photon.Pun;
 
 public static class PhotonNetwork
 {
-    static bool connected, offline, inLobby;
+    static bool connected, offline, inLobby, disconnecting;
     static int lastViewId;
     static readonly List<Callback> queue = new List<Callback>();
     static readonly List<MonoBehaviourPunCallbacks> targets = new List<MonoBehaviourPunCallbacks>();
@@ -45,7 +45,11 @@ public static class PhotonNetwork
         get => offline;
         set
         {
-            if (value != offline)
+            if (value && connected)
+            {
+                Debug.LogError("OfflineMode: can't start while connected to the server");
+            }
+            else if (value != offline)
             {
                 Drop();
                 offline = value;
@@ -71,9 +75,12 @@ public static class PhotonNetwork
 
     public static void Disconnect()
     {
-        if (IsConnected)
+        if (IsConnected && !disconnecting)
         {
+            // Online, the client stays connected until the server has answered: at the callback.
+            disconnecting = connected;
             Drop();
+            connected = disconnecting;
             offline = false;
             Queue(c => c.OnDisconnected(DisconnectCause.DisconnectByClientLogic));
         }
@@ -165,7 +172,7 @@ public static class PhotonNetwork
         return clone;
     }
 
-    static bool CanMatch(string operation) => IsConnected && !InRoom || Fail(operation + ": not connected, or already in a room");
+    static bool CanMatch(string operation) => IsConnected && !disconnecting && !InRoom || Fail(operation + ": not connected, or already in a room");
 
     static bool Fail(string message) => Error(message) != null;
 
@@ -224,11 +231,13 @@ public static class PhotonNetwork
         connected = inLobby = false;
     }
 
-    internal static void RoomListChanged()
+    // On joining the lobby the whole list comes; after that, only the room that changed.
+    internal static void RoomListChanged(Room changed = null)
     {
         if (inLobby)
         {
-            List<RoomInfo> list = PhotonServer.Rooms.Where(r => r.IsVisible).Select(r => r.Listing()).ToList();
+            List<RoomInfo> list = (changed != null ? new List<Room> { changed } : PhotonServer.Rooms.Where(r => r.IsVisible))
+                .Select(r => r.Listing()).ToList();
             Queue(c => c.OnRoomListUpdate(list));
         }
     }
@@ -258,6 +267,8 @@ public static class PhotonNetwork
     // Callbacks queued while delivering wait for the next frame's end.
     static void Deliver()
     {
+        connected &= !disconnecting;
+        disconnecting = false;
         Callback[] due = queue.ToArray();
         queue.Clear();
         foreach (Callback callback in due)
@@ -281,7 +292,7 @@ public static class PhotonNetwork
 
     static void Reset()
     {
-        connected = offline = inLobby = false;
+        connected = offline = inLobby = disconnecting = false;
         CurrentRoom = null;
         LocalPlayer.ActorNumber = -1;
         PhotonServer.Rooms.Clear();

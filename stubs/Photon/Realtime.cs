@@ -55,6 +55,7 @@ public class RoomInfo
     public int PlayerCount { get; internal set; }
     public int MaxPlayers { get; }
     public Hashtable CustomProperties { get; }
+    public bool RemovedFromList { get; internal set; }
 }
 
 public class Room : RoomInfo
@@ -83,8 +84,10 @@ public class Room : RoomInfo
 
     internal bool HasSpace => MaxPlayers <= 0 || PlayerCount < MaxPlayers;
 
-    // What the lobby sees: a snapshot with only the properties listed for the lobby.
-    internal RoomInfo Listing() => new RoomInfo(Name, isOpen, isVisible, PlayerCount, MaxPlayers, Copy(CustomProperties, LobbyProperties));
+    // What the lobby sees: a snapshot with only the properties listed for the lobby, marked removed once
+    // the room is hidden or gone.
+    internal RoomInfo Listing() => new RoomInfo(Name, isOpen, isVisible, PlayerCount, MaxPlayers, Copy(CustomProperties, LobbyProperties))
+        { RemovedFromList = !isVisible || !PhotonServer.Rooms.Contains(this) };
 
     static Hashtable Copy(Hashtable source, string[] keys)
     {
@@ -127,7 +130,7 @@ public static class PhotonServer
         }
         var room = new Room(name, options ?? new RoomOptions(), players);
         Rooms.Add(room);
-        PhotonNetwork.RoomListChanged();
+        PhotonNetwork.RoomListChanged(room);
         return room;
     }
 
@@ -137,7 +140,7 @@ public static class PhotonServer
     {
         if (Rooms.Contains(room))
         {
-            PhotonNetwork.RoomListChanged();
+            PhotonNetwork.RoomListChanged(room);
         }
     }
 
@@ -156,7 +159,7 @@ public static class PhotonServer
         }
         if (listed)
         {
-            PhotonNetwork.RoomListChanged();
+            PhotonNetwork.RoomListChanged(room);
         }
     }
 }

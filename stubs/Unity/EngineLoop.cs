@@ -228,8 +228,8 @@ public static class Debug
 
     static void Write(string kind, object message)
     {
-        var text = message?.ToString() ?? "Null";
-        Console.WriteLine(kind + text);
+        var text = kind + (message?.ToString() ?? "Null");
+        Console.WriteLine(text);
         Messages.Add(text);
     }
 }

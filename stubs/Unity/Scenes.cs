@@ -1,4 +1,5 @@
 // Stand-in for Unity's scene management (no Unity here): LoadScene at the end of the frame; the host builds scenes in sceneLoaded.
+using System.Collections.Generic;
 using UnityEngine.Events;
 
 namespace UnityEngine.SceneManagement;
@@ -12,26 +13,28 @@ public struct Scene
 
 public static class SceneManager
 {
-    static int active, pending = -1;
+    static int active;
+    static readonly Queue<int> pending = new Queue<int>();
 
     public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
     public static Scene GetActiveScene() => new Scene { buildIndex = active };
 
-    // A later request in the same frame replaces an earlier one.
-    public static void LoadScene(int sceneBuildIndex) => pending = sceneBuildIndex;
+    // Each request of the frame is carried out in turn, as in Unity.
+    public static void LoadScene(int sceneBuildIndex) => pending.Enqueue(sceneBuildIndex);
 
     internal static void LoadPending()
     {
-        if (pending < 0) return;
-        active = pending;
-        pending = -1;
-        World.Unload();
-        sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+        for (int due = pending.Count; due > 0; due--)
+        {
+            active = pending.Dequeue();
+            World.Unload();
+            sceneLoaded?.Invoke(GetActiveScene(), LoadSceneMode.Single);
+        }
     }
 
     internal static void Clear()
     {
         active = 0;
-        pending = -1;
+        pending.Clear();
     }
 }
