@@ -443,7 +443,7 @@ public static class Scenes
         mc.regBatter = Mesh(Child(go, "Reg Batter"));
         foreach (var name in new[] { "banana", "cherry", "blueberry" })
         {
-            mc.toppings.Add(new MuffinCombiner.Pool { ingredientName = name, toppingObj = Mesh(Child(go, name, 0, 0.4f, 0, "Topping", false)) });
+            mc.toppings.Add(new MuffinCombiner.Topping { ingredientName = name, toppingObj = Mesh(Child(go, name, 0, 0.4f, 0, "Topping", false)) });
         }
         Add<FloorReset>(go);
         return go;

@@ -21,7 +21,7 @@ public partial class BananaMuffin : MuffinElement
     public ConfiguredScriptTransfer bananaScriptableType;
 
     public GameObject muffinHitInterface;
-    private OPPMNavigation navID;
+    private OPPMNavigation navigation;
 
     [Tooltip("Banana peel particle")]
     public GameObject bananaPeel;
@@ -55,7 +55,7 @@ public partial class BananaMuffin : MuffinElement
         //set player to istrigger for no coliision between player, but rigibody calcultion for knockback
         if (patchMode == false)
         {
-            navID.StopSkidding();
+            navigation.StopSkidding();
             obj.gameObject.GetComponent<CapsuleCollider>().isTrigger = true;
             obj.gameObject.transform.GetComponent<CharacterControllerBanana>().enabled = true;
             StartCoroutine(MuffinLiveTimer());
@@ -73,7 +73,7 @@ public partial class BananaMuffin : MuffinElement
         {
             if (patchMode == true)
             {
-                navID.StopSkidding();
+                navigation.StopSkidding();
                 obj.gameObject.transform.GetComponent<CharacterControllerBanana>().enabled = true;
             }
 
@@ -84,7 +84,7 @@ public partial class BananaMuffin : MuffinElement
     IEnumerator MuffinLiveTimer()
     {
         yield return new WaitForSeconds(bananaLiveTime);
-        navID.StopSkidding();
+        navigation.StopSkidding();
 
         GetComponent<MuffinThrowTrigger>().wasTriggered = false;
         muffinIsLive = false;
@@ -131,10 +131,10 @@ public partial class BananaMuffin : MuffinElement
 
 
     [PunRPC]
-    public void BananaMaterialSync(int viewID, float floater, float time)
+    public void BananaMaterialSync(int viewID, float blend, float time)
     {
-        if (time == 0) this.gameObject.GetComponent<MeshRenderer>().material.SetFloat("_Effect", floater);
-        else if (time == 1) PhotonNetwork.GetPhotonView(viewID).gameObject.GetComponent<MeshRenderer>().material.SetFloat("_Fade", floater);
+        if (time == 0) this.gameObject.GetComponent<MeshRenderer>().material.SetFloat("_Effect", blend);
+        else if (time == 1) PhotonNetwork.GetPhotonView(viewID).gameObject.GetComponent<MeshRenderer>().material.SetFloat("_Fade", blend);
     }
 
 

@@ -42,7 +42,7 @@ public partial class BananaMuffin : MuffinElement {
         rigidBody = GetComponent<Rigidbody> ();
         rigidBody.useGravity = true;
         patchMuffinIsLive = false;
-        navID = muffinHitInterface.GetComponent<OPPMNavigation>();
+        navigation = muffinHitInterface.GetComponent<OPPMNavigation>();
         muffinCollider = muffinHitInterface.GetComponentInChildren<Collider>();
         base.photonView.RPC ("BananaChangeRadius", RpcTarget.All, PunExtensions.GetPhotonView (gameObject).ViewID, inactiveRadius);
         // Chocolate is detected by a child whose name contains "Chocolate" and whose renderer is
@@ -162,9 +162,9 @@ public partial class BananaMuffin : MuffinElement {
     }
     
     [PunRPC]
-    public void BananaChangeRadius (int viewID, float newRaduis) {
+    public void BananaChangeRadius (int viewID, float newRadius) {
         var grabbedObject = PhotonNetwork.GetPhotonView (viewID).gameObject;
-        grabbedObject.GetComponent<SphereCollider> ().radius = newRaduis;
+        grabbedObject.GetComponent<SphereCollider> ().radius = newRadius;
     }
 
     /// <summary>

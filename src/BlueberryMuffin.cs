@@ -40,10 +40,10 @@ public class BlueberryMuffin : MuffinElement
         spawnLocations = new Vector3[miniMuffins.Length];
 
         int i = 0;
-        foreach (GameObject Muffin in miniMuffins)
+        foreach (GameObject miniMuffin in miniMuffins)
         {
-            miniScale = Muffin.transform.localScale;
-            spawnLocations[i] = Muffin.transform.localPosition;
+            miniScale = miniMuffin.transform.localScale;
+            spawnLocations[i] = miniMuffin.transform.localPosition;
             i++;
         }
 

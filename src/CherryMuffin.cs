@@ -153,15 +153,15 @@ public class CherryMuffin : MuffinElement
     [PunRPC]
     public void FuseSync(int viewID, bool play)
     {
-        ParticleSystem Explosive_FX = PhotonNetwork.GetPhotonView(viewID).gameObject.transform.Find("Fuse Burn Effect").gameObject.GetComponent<ParticleSystem>(); //ref the main parent of the object
+        ParticleSystem fuseEffect = PhotonNetwork.GetPhotonView(viewID).gameObject.transform.Find("Fuse Burn Effect").gameObject.GetComponent<ParticleSystem>();
         if (play)
         {
             
-            Explosive_FX.Play();
+            fuseEffect.Play();
         }
         else
         {
-            Explosive_FX.Stop();
+            fuseEffect.Stop();
         }
 
     }

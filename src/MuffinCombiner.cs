@@ -7,12 +7,12 @@ public class MuffinCombiner : MonoBehaviourPunCallbacks {
     public GameObject chocolateBatter, regBatter;
 
     [Serializable]
-    public class Pool {
+    public class Topping {
         public string ingredientName;
         public GameObject toppingObj;
     }
 
-    public List<Pool> toppings;
+    public List<Topping> toppings;
 
     [NonSerialized]
     public bool hasIngredient;

@@ -21,13 +21,13 @@ public class MuffinDropReset : MonoBehaviourPunCallbacks {
 
     [PunRPC]
     void DeactivateChocolate (int viewID) {
-        GameObject muffinComponent = PhotonNetwork.GetPhotonView (viewID).gameObject;
-        if (muffinComponent.GetComponent<MuffinThrowTrigger> ().wasTriggered) {
+        GameObject muffin = PhotonNetwork.GetPhotonView (viewID).gameObject;
+        if (muffin.GetComponent<MuffinThrowTrigger> ().wasTriggered) {
             return;
         }
-        Transform[] choco = muffinComponent.GetComponentsInChildren<Transform> ();
+        Transform[] children = muffin.GetComponentsInChildren<Transform> ();
 
-        foreach (var t in choco) {
+        foreach (var t in children) {
 
             if (t.name.Contains ("Chocolate Top")) {
                 if (t.GetComponent<MeshRenderer> ()) {
@@ -35,6 +35,6 @@ public class MuffinDropReset : MonoBehaviourPunCallbacks {
                 }
             }
         }
-        muffinComponent.SetActive (false);
+        muffin.SetActive (false);
     }
 }

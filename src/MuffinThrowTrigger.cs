@@ -13,7 +13,7 @@ public class MuffinThrowTrigger : MonoBehaviourPunCallbacks
 
     [System.NonSerialized]
     public bool wasTriggered;
-    Rigidbody rigiBody;
+    Rigidbody rigidBody;
     AudioSource woosh;
     public GameObject trail;
 
@@ -24,7 +24,7 @@ public class MuffinThrowTrigger : MonoBehaviourPunCallbacks
     void Awake()
     {
         wasTriggered = false;
-        rigiBody = this.gameObject.GetComponent<Rigidbody>();
+        rigidBody = this.gameObject.GetComponent<Rigidbody>();
         woosh = GetComponent<AudioSource>();
 
     }
@@ -35,7 +35,7 @@ public class MuffinThrowTrigger : MonoBehaviourPunCallbacks
         {
             time++;
 
-            if(rigiBody.velocity.magnitude >= velocityTrigger)
+            if(rigidBody.velocity.magnitude >= velocityTrigger)
             {
                 //check users muffin selection
                 StartCoroutine(MuffinActivate());

@@ -80,7 +80,7 @@ public class NetworkManager : MonoBehaviour
 
             //create a 'semi-unique' application instance identifier
             string hashPass = AppName + reportDate + _reportKey;
-            string _hash = Md5Sum(hashPass).ToLower();
+            string hash = Md5Sum(hashPass).ToLower();
 
             // add device info to the msg
             string osInfo = SystemInfo.operatingSystem+ "</br>";
@@ -94,7 +94,7 @@ public class NetworkManager : MonoBehaviour
             form.AddField("appname", AppName); //only so one application doesn't overwrite another
             form.AddField("date", reportDate);
             form.AddField("msg", message);
-            form.AddField("hash", _hash);
+            form.AddField("hash", hash);
 
             using (UnityEngine.Networking.UnityWebRequest www = UnityEngine.Networking.UnityWebRequest.Post(BugRptPath, form))
             {

@@ -212,10 +212,10 @@ public class ObjPooler : MonoBehaviourPunCallbacks
         [PunRPC] 
         public void SyncMatchTime(int viewID, float customMatchTime)
         {
-            GameObject timeMan = PhotonNetwork.GetPhotonView(viewID).gameObject;
+            GameObject pooler = PhotonNetwork.GetPhotonView(viewID).gameObject;
             // Looks up ObjPooler on the object with the given view, so the view ID sent must
             // belong to an object that has an ObjPooler.
-            timeMan.GetComponent<ObjPooler>().matchTimeRemaining.remainingTime = customMatchTime;
+            pooler.GetComponent<ObjPooler>().matchTimeRemaining.remainingTime = customMatchTime;
 
         }
 

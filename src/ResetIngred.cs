@@ -13,21 +13,21 @@ public class ResetIngred : MonoBehaviourPunCallbacks
     [NonSerialized]
     public bool isInReset = false; // state to check if in a reset (used in the resetTimer)
 
-    private Rigidbody rigiBody; //ingredient's rigidbody
+    private Rigidbody rigidBody; //ingredient's rigidbody
     private MeshRenderer meshRenderer;
 
     void Awake()
     {
         // Runs before the Rigidbody is fetched, so ToppingReset must not use it.
         ToppingReset();
-        rigiBody = GetComponent<Rigidbody>();
+        rigidBody = GetComponent<Rigidbody>();
     }
 
     // Resets gameObjects back to spawn
     public void ResetToSpawn()
     {
         transform.position = spawnLocation;
-        rigiBody.velocity = Vector3.zero;
+        rigidBody.velocity = Vector3.zero;
         ToppingReset();
     }
 

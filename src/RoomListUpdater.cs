@@ -29,7 +29,7 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
 
     private bool isConnecting;
 
-    private bool whileLimiter;
+    private bool pickingRoomCode;
     private VRTK_HeadsetFade _headsetFader;
     public VRTK_HeadsetFade HeadsetFader
     {
@@ -100,12 +100,12 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
     /// </summary>
     public void HostRoom()
     {
-        if (!whileLimiter)
+        if (!pickingRoomCode)
         {
-            whileLimiter = true;
-            bool roomCodeIrrelevant = false;
+            pickingRoomCode = true;
+            bool roomCodeFree = false;
 
-            while (!roomCodeIrrelevant)
+            while (!roomCodeFree)
             {
                 // The upper bound is exclusive, so codes run from 10000 to 99998 and always have
                 // five digits.
@@ -114,18 +114,18 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
                 
                 if (currentRoomList.Any(roomInfo => roomInfo.Name == roomCode))
                 {
-                    roomCodeIrrelevant = false;
+                    roomCodeFree = false;
                     Debug.Log("# Genterated room name " + roomCode + ", but name was taken");
                 }
                 else 
                 {
                     Debug.Log("# Genterated room name " + roomCode + ", this name can be used! :D");
-                    roomCodeIrrelevant = true;
+                    roomCodeFree = true;
                     StartPhotonRoom();
                     break;
                 }
             }
-            whileLimiter = false;
+            pickingRoomCode = false;
         }
 
     }

@@ -49,17 +49,17 @@ public class ScoreboardSync : MonoBehaviourPunCallbacks
 
     void ShowScore(int points, bool positive)
     {
-        PointsToScore newInstance = subtractPoints;
+        PointsToScore prefab = subtractPoints;
 
         if (positive){
-            newInstance = addPoints;
+            prefab = addPoints;
         }
 
         // Passing true keeps the prefab's world position when it is parented under
         // parentTransform.
-        PointsToScore gameObject = Instantiate(newInstance, parentTransform, true) as PointsToScore;
-        gameObject.SetScore(points);
-        gameObject.gameObject.SetActive(true);
+        PointsToScore popup = Instantiate(prefab, parentTransform, true);
+        popup.SetScore(points);
+        popup.gameObject.SetActive(true);
     }
 
 }
