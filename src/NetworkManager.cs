@@ -125,7 +125,7 @@ public class NetworkManager : MonoBehaviour
 
         Debug.Log("MD5 Results : " + hexResult + ":" + hash.ToString() );
 
-        return hexResult.ToString();
+        return hexResult;
 
      }
 

@@ -111,7 +111,7 @@ public class ObjPooler : MonoBehaviourPunCallbacks
                 }
                 
                 //Sync custom match time to all clients
-                this.photonView.RPC("SyncMatchTime", RpcTarget.AllBuffered, gameObject.GetPhotonView().ViewID, (float)CustomGameSettings.matchTime);
+                this.photonView.RPC("SyncMatchTime", RpcTarget.AllBuffered, gameObject.GetPhotonView().ViewID, CustomGameSettings.matchTime);
 
             }
             

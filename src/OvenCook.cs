@@ -164,8 +164,8 @@ public class OvenCook : MonoBehaviourPunCallbacks
             else if (muffinScript.hasIngredient)
             {
                 GameObject spawnedMuffin;
-                if (muffinScript.activeIngredient.ToString() == "banana") { spawnedMuffin = objPooler.SpawnMuffinFromPool("bananaMuffin", cupPos, cupRot); }
-                else if (muffinScript.activeIngredient.ToString() == "cherry") { spawnedMuffin = objPooler.SpawnMuffinFromPool("cherryMuffin", cupPos, cupRot); }
+                if (muffinScript.activeIngredient == "banana") { spawnedMuffin = objPooler.SpawnMuffinFromPool("bananaMuffin", cupPos, cupRot); }
+                else if (muffinScript.activeIngredient == "cherry") { spawnedMuffin = objPooler.SpawnMuffinFromPool("cherryMuffin", cupPos, cupRot); }
                 else { spawnedMuffin = objPooler.SpawnMuffinFromPool("blueberryMuffin", cupPos, cupRot); }
                 
                 col.GetComponent<ResetIngred>().ResetToSpawn();

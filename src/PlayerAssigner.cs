@@ -16,9 +16,6 @@ public class PlayerAssigner : MonoBehaviourPunCallbacks
     {
         if (other.gameObject.CompareTag("Player")){
             PlayerPoints playerPoints = other.gameObject.GetComponent<PlayerPoints>();
-            // The new array is replaced at once by the next line; both end up sharing the
-            // station's array.
-            playerPoints.scoreboards = new ScoreboardSync[stationScoreBoards.Length];
             playerPoints.scoreboards = stationScoreBoards;
         }    
     }

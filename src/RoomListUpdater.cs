@@ -151,7 +151,7 @@ public class RoomListUpdater : MonoBehaviourPunCallbacks, ILobbyCallbacks
         base.OnCreatedRoom();
         print("# Photon Room Created, loading level!");
 
-        Debug.Log("# Photon Connection status is: " + PhotonNetwork.IsConnected.ToString());
+        Debug.Log("# Photon Connection status is: " + PhotonNetwork.IsConnected);
                     
         // Only the creator loads here; joiners load through LoadLevel in OnJoinedRoom.
         SceneManager.LoadScene(DataLoader.Instance.SessionData.SceneCustom);
