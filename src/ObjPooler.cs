@@ -4,11 +4,6 @@ using UnityEngine;
 using Photon.Pun;
 using System.Linq;
 using System;
-using Hashtable = ExitGames.Client.Photon.Hashtable;
-using PhotonHashtable = ExitGames.Client.Photon.Hashtable;
-using IDictionary = System.Collections.IDictionary;
-using IDictionaryEnumerator = System.Collections.IDictionaryEnumerator;
-using DictionaryEntry = System.Collections.DictionaryEntry;
 using UnityEngine.SceneManagement;
 using Muffin.Data;
 
