@@ -222,10 +222,10 @@ public class OvenCook : MonoBehaviourPunCallbacks
         foreach (BoxCollider col in itemsInOven.Where(ITEM => ITEM is BoxCollider && ITEM.CompareTag("Muffin")))
         {   
             muffinsBurned = true;
-            Vector3 cupPos = col.transform.position;
-            Quaternion cupRot = col.transform.rotation;
+            Vector3 muffinPos = col.transform.position;
+            Quaternion muffinRot = col.transform.rotation;
             
-            GameObject spawnedMuffin = objPooler.SpawnMuffinFromPool("burntMuffin", cupPos, cupRot);
+            GameObject spawnedMuffin = objPooler.SpawnMuffinFromPool("burntMuffin", muffinPos, muffinRot);
             spawnedMuffin.GetComponent<MuffinThrowTrigger>().ownerScoreboards = stationScoreboards;
             this.photonView.RPC("ObjectActivitySync",RpcTarget.AllBuffered, spawnedMuffin.GetPhotonView().ViewID, true);
             
