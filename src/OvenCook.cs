@@ -215,11 +215,11 @@ public class OvenCook : MonoBehaviourPunCallbacks
     IEnumerator BurnTimer()
     {
         yield return new WaitForSeconds(burnTime);
-        Collider[] itemsInOven = Physics.OverlapBox(this.gameObject.transform.position, new Vector3(0.4f, 0.4f, 0.4f), Quaternion.identity);
+        Collider[] itemsInOvenNow = Physics.OverlapBox(this.gameObject.transform.position, new Vector3(0.4f, 0.4f, 0.4f), Quaternion.identity);
         bool muffinsBurned = false;
         // Only muffins with a BoxCollider count, so a muffin with several colliders is burned only
         // once.
-        foreach (BoxCollider col in itemsInOven.Where(ITEM => ITEM is BoxCollider && ITEM.CompareTag("Muffin")))
+        foreach (BoxCollider col in itemsInOvenNow.Where(ITEM => ITEM is BoxCollider && ITEM.CompareTag("Muffin")))
         {   
             muffinsBurned = true;
             Vector3 muffinPos = col.transform.position;
